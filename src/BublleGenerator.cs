@@ -37,12 +37,12 @@ public class BublleGenerator : MonoBehaviour
     	
     	// The integer Random.Range(-5, 2) excludes its upper bound, so the vertical offset is -5
     	// to 1.
-    	GameObject dot = Instantiate(dotPrefab, new Vector3(transform.position.x + Random.Range(minXpos, maxXpos), transform.position.y + Random.Range(-5, 2), 5), Quaternion.identity);
+    	GameObject dot = Instantiate(dotPrefab, new Vector3(transform.position.x + x, transform.position.y + Random.Range(-5, 2), 5), Quaternion.identity);
     	float size = Random.Range(minSize, maxSize);
         dot.transform.localScale = new Vector3(size, size, size);
         Color color = colors[Random.Range(0, colors.Length)];
         color.a = opacity;
-        dot.GetComponent<MeshRenderer>().material.color = colors[Random.Range(0, colors.Length)];
+        dot.GetComponent<MeshRenderer>().material.color = color;
         // Drop speed is drawn per bubble, so bubbles fall at different rates.
         dot.GetComponent<BublleController>().speed = Random.Range(minDropSpeed, maxDropSpeed);
     }

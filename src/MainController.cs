@@ -59,6 +59,8 @@ public class MainController : MonoBehaviour
     private const string rewardVideoId = "YOUR_REWARDED_VIDEO_AD_UNIT_ID";
     private RewardBasedVideoAd rewardBasedVideo;
     private bool adsVideoWatched;
+    // NOADS
+    private const string noAdsProductId = "YOUR_NO_ADS_PRODUCT_ID";
     // *****ADMOBSTUFF*****
 
     private void Start()
@@ -79,6 +81,10 @@ public class MainController : MonoBehaviour
         // LOAD LEVEL START
 
         LoadSettings();
+        if (noAds == 1)
+        {
+            UINoAdsButton.SetActive(false);
+        }
         ShowScore();
         UILevel.text = level.ToString();
         // Integer division adds one section every five levels: levels 1–4 give 12, level 5 gives
@@ -166,8 +172,17 @@ public class MainController : MonoBehaviour
         PlayerPrefs.Save();
     }
 
+    /// <summary>
+    /// Only a paid no-ads purchase turns the interstitials off; it is kept with the saved progress.
+    /// </summary>
     public void NoAds()
     {
+        if (AppStore.Buy(noAdsProductId))
+        {
+            noAds = 1;
+            UINoAdsButton.SetActive(false);
+            SaveSettings();
+        }
     }
 
     private void LoadSettings()
@@ -305,8 +320,16 @@ public class MainController : MonoBehaviour
 
     public void NextLevel()
     {
-        // The next level starts only from HandleOnInterstitialClosed, which reloads the scene.
-        ShowInterstitial();
+        // With no ads the scene reloads at once; otherwise the next level starts from
+        // HandleOnInterstitialClosed, which reloads the scene.
+        if (noAds == 1)
+        {
+            SceneManager.LoadScene(SceneManager.GetActiveScene().name);
+        }
+        else
+        {
+            ShowInterstitial();
+        }
     }
 
     /// <summary>
