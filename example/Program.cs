@@ -19,6 +19,7 @@ public class Game
     };
 
     public MainController Controller => GameObject.Find("MainCamera").GetComponent<MainController>();
+    private bool Frozen => Controller.ball.GetComponent<Rigidbody>().isKinematic;
 
     public static void Main()
     {
@@ -50,11 +51,10 @@ public class Game
             {
                 case "frames": Frames(int.Parse(words[1])); break;
                 case "drag": Drag(float.Parse(words[1])); break;
+                case "hit" when !Frozen: Hit(int.Parse(words[1]), words[2]); break;
+                case "fall" when !Frozen: Fall(int.Parse(words[1])); break;
                 case "hit":
-                case "fall":
-                    if (Controller.ball.GetComponent<Rigidbody>().isKinematic) return "the ball is frozen";
-                    if (words[0] == "fall") Fall(int.Parse(words[1]));
-                    else Hit(int.Parse(words[1]), words[2]); break;
+                case "fall": return "the ball is frozen";
                 case "click": return Click(words[1]) ?? Line();
                 case "show": return string.Join("\n", Sections()) + "\n" + Line();
                 default: return "unknown command: " + command;

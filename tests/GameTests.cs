@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using GoogleMobileAds.Api;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
