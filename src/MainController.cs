@@ -113,6 +113,7 @@ public class MainController : MonoBehaviour
     {
         // ADMOB
         interstitial.OnAdClosed -= HandleOnInterstitialClosed;
+        interstitial.Destroy();
         rewardBasedVideo.OnAdRewarded -= HandleRewardBasedVideoRewarded;
     }
 
@@ -320,9 +321,9 @@ public class MainController : MonoBehaviour
 
     public void NextLevel()
     {
-        // With no ads the scene reloads at once; otherwise the next level starts from
-        // HandleOnInterstitialClosed, which reloads the scene.
-        if (noAds == 1)
+        // With no ads, or no interstitial loaded, the scene reloads at once; otherwise the next
+        // level starts from HandleOnInterstitialClosed, which reloads the scene.
+        if (noAds == 1 || !interstitial.IsLoaded())
         {
             SceneManager.LoadScene(SceneManager.GetActiveScene().name);
         }

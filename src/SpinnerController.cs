@@ -64,14 +64,14 @@ public class SpinnerController : MonoBehaviour
         }
         GameObject last = Instantiate(
             sectionStart,
-            new Vector3(0, totalSectionsBase * 2 + sectionsStep, 0), 
+            new Vector3(0, totalSectionsBase * sectionsStep + sectionsStep, 0), 
             Quaternion.identity, 
             transform
         );
         last.transform.Find("Cylinder").gameObject.GetComponent<MeshRenderer>().material.color = cylinderColor;
         ball = Instantiate(
             ballPrefab, 
-            new Vector3(0, totalSectionsBase * 2 + sectionsStep + 0.5f, -1f), 
+            new Vector3(0, totalSectionsBase * sectionsStep + sectionsStep + 0.5f, -1f), 
             Quaternion.identity
         );
         ball.GetComponent<BallController>().jumpSound = mainCamera.GetComponent<MainController>().jumpSound;
@@ -90,7 +90,7 @@ public class SpinnerController : MonoBehaviour
     {
         GameObject last = Instantiate(
             sectionStart,
-            new Vector3(0, curentTotalSectionBase * 2 + sectionsStep, 0),
+            new Vector3(0, curentTotalSectionBase * sectionsStep + sectionsStep, 0),
             Quaternion.identity,
             transform
         );

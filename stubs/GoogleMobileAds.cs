@@ -1,7 +1,8 @@
 // Stand-in for the AdMob plug-in (GoogleMobileAds.Api), whose ad service can't be reached here.
-// LoadAd loads an ad at once. A loaded ad's Show plays it: the interstitial raises OnAdClosed, as
-// when the player closes it; the video raises OnAdRewarded, as when it is watched to the end. A
-// shown ad is not loaded again until the next LoadAd.
+// LoadAd loads an ad at once; only a test may set noFill, so that no interstitial loads. A loaded
+// ad's Show plays it: the interstitial raises OnAdClosed, as when the player closes it; the video
+// raises OnAdRewarded, as when it is watched to the end. A shown or destroyed ad is not loaded
+// again until the next LoadAd.
 using System;
 
 namespace GoogleMobileAds.Api
@@ -26,6 +27,7 @@ namespace GoogleMobileAds.Api
 
     public class InterstitialAd
     {
+        internal static bool noFill;
         private bool loaded;
         public event EventHandler<EventArgs> OnAdClosed;
 
@@ -33,7 +35,17 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request)
         {
-            loaded = true;
+            loaded = !noFill;
+        }
+
+        public bool IsLoaded()
+        {
+            return loaded;
+        }
+
+        public void Destroy()
+        {
+            loaded = false;
         }
 
         public void Show()

@@ -29,6 +29,7 @@ public class GameTests
         PlayerPrefs.DeleteAll();
         AudioListener.volume = 1;
         AppStore.paid = false;
+        InterstitialAd.noFill = false;
         game = Game.Start();
     }
 
@@ -221,6 +222,12 @@ public class GameTests
         game.Click("NextLevel");
         Assert.Equal(9, PlayerPrefs.GetInt("icd"));
         Assert.Equal("2", Main.UILevel.text);
+        // With no interstitial loaded, the next level starts at once.
+        InterstitialAd.noFill = true;
+        game.Click("RestartLevel");
+        game.Hit(0, "FinishPlatform");
+        game.Click("NextLevel");
+        Assert.Equal("3", Main.UILevel.text);
     }
 
     [Fact]
