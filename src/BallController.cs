@@ -76,16 +76,16 @@ public class BallController : MonoBehaviour {
     }
 
     public void DestroyPlatforms(Transform section) {
-        int childCount = section.transform.childCount;
+        int childCount = section.childCount;
         for (int x = 0; x < childCount; x++) {
-            Transform child2 = section.transform.GetChild(x);
+            Transform child2 = section.GetChild(x);
             // Other children, including PlatformTrigger, are removed at once instead of falling.
             if (child2.name.Contains("Platform") & child2.name!="PlatformTrigger") {
                 child2.gameObject.GetComponent<Rigidbody>().useGravity = true;
                 child2.gameObject.GetComponent<Rigidbody>().isKinematic = false;
                 // The outward push scales with world x and z: at (0.5, y, -1) the force is (5, 0,
                 // -10).
-                child2.gameObject.GetComponent<Rigidbody>().AddForce(new Vector3(child2.transform.position.x * 10, 0, child2.transform.position.z * 10), ForceMode.Impulse);
+                child2.gameObject.GetComponent<Rigidbody>().AddForce(new Vector3(child2.position.x * 10, 0, child2.position.z * 10), ForceMode.Impulse);
                 Destroy(child2.gameObject, 1);
             }
             else Destroy(child2.gameObject);
@@ -114,7 +114,7 @@ public class BallController : MonoBehaviour {
             flyingfly.GetComponent<TextMesh>().text = "+" + (level * scoreMultiplier).ToString();
             scoreMultiplier++;
             mainController.totalSectionBase--;
-            Transform section = platform.transform.parent.transform;
+            Transform section = platform.transform.parent;
             DestroyPlatforms(section);
             mainController.ShowProgress(false);
         }

@@ -276,14 +276,14 @@ public class MainController : MonoBehaviour
         // A continue is offered at most once per scene, and only when a video has loaded.
         if (!adsVideoWatched & rewardBasedVideo.IsLoaded())
         {
-            UIAdsButton.gameObject.SetActive(true);
-            UIAdsScale.GetComponent<Image>().fillAmount = 1;
+            UIAdsButton.SetActive(true);
+            UIAdsScale.fillAmount = 1;
         }
         else
         {
-            UIAdsButton.gameObject.SetActive(false);
+            UIAdsButton.SetActive(false);
         }
-        panelGameOver.gameObject.SetActive(true);
+        panelGameOver.SetActive(true);
         score = 0;
         SaveSettings();
     }
@@ -298,7 +298,7 @@ public class MainController : MonoBehaviour
         // start section.
         spinnerController.CreateContinueSection(totalSectionBase);
         score = scoreToContinue;
-        panelGameOver.gameObject.SetActive(false);
+        panelGameOver.SetActive(false);
     }
 
     public void RestartLevel()
@@ -308,7 +308,7 @@ public class MainController : MonoBehaviour
 
     public void LevelFinished()
     {
-        panelNextLevel.gameObject.SetActive(true);
+        panelNextLevel.SetActive(true);
         // levelUp makes repeated calls add only one level and play the sound once.
         if (!levelUp)
         {            
@@ -377,7 +377,7 @@ public class MainController : MonoBehaviour
 
     public void ShowRewardVideo()
     {
-        UIAdsButton.gameObject.SetActive(false);
+        UIAdsButton.SetActive(false);
         rewardBasedVideo.Show();
     }
 
