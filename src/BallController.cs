@@ -78,17 +78,17 @@ public class BallController : MonoBehaviour {
     public void DestroyPlatforms(Transform section) {
         int childCount = section.childCount;
         for (int x = 0; x < childCount; x++) {
-            Transform child2 = section.GetChild(x);
+            Transform child = section.GetChild(x);
             // Other children, including PlatformTrigger, are removed at once instead of falling.
-            if (child2.name.Contains("Platform") & child2.name!="PlatformTrigger") {
-                child2.gameObject.GetComponent<Rigidbody>().useGravity = true;
-                child2.gameObject.GetComponent<Rigidbody>().isKinematic = false;
+            if (child.name.Contains("Platform") & child.name!="PlatformTrigger") {
+                child.gameObject.GetComponent<Rigidbody>().useGravity = true;
+                child.gameObject.GetComponent<Rigidbody>().isKinematic = false;
                 // The outward push scales with world x and z: at (0.5, y, -1) the force is (5, 0,
                 // -10).
-                child2.gameObject.GetComponent<Rigidbody>().AddForce(new Vector3(child2.position.x * 10, 0, child2.position.z * 10), ForceMode.Impulse);
-                Destroy(child2.gameObject, 1);
+                child.gameObject.GetComponent<Rigidbody>().AddForce(new Vector3(child.position.x * 10, 0, child.position.z * 10), ForceMode.Impulse);
+                Destroy(child.gameObject, 1);
             }
-            else Destroy(child2.gameObject);
+            else Destroy(child.gameObject);
         }
         Destroy(section.gameObject, 3);
     }
@@ -110,8 +110,8 @@ public class BallController : MonoBehaviour {
             // reset the multiplier to 1.
             mainController.score += (level * scoreMultiplier);
             mainController.ShowScore();
-            GameObject flyingfly = Instantiate(flyingText, platform.transform.position, Quaternion.identity);
-            flyingfly.GetComponent<TextMesh>().text = "+" + (level * scoreMultiplier).ToString();
+            GameObject flyingTextGO = Instantiate(flyingText, platform.transform.position, Quaternion.identity);
+            flyingTextGO.GetComponent<TextMesh>().text = "+" + (level * scoreMultiplier).ToString();
             scoreMultiplier++;
             mainController.totalSectionBase--;
             Transform section = platform.transform.parent;
