@@ -252,16 +252,15 @@ public class MainController : MonoBehaviour
         MD5 hash = MD5.Create();
         string salt = "YOUR_SAVE_DATA_SALT";
         byte[] hashBytes = hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes(gdata));
-        byte[] saltHasBytes = hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes(salt));
-        byte[] gdataHasBytes = hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes(salt + gdata));
+        byte[] saltHashBytes = hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes(salt));
+        byte[] gdataHashBytes = hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes(salt + gdata));
         // BitConverter gives "AB-CD-…"; with the dashes removed each MD5 becomes 32 uppercase hex
         // characters.
         string hashedData = System.BitConverter.ToString(hashBytes).Replace("-", String.Empty);
-        string saltHash = System.BitConverter.ToString(saltHasBytes).Replace("-", String.Empty);
-        string gdataHash = System.BitConverter.ToString(gdataHasBytes).Replace("-", String.Empty);
+        string saltHash = System.BitConverter.ToString(saltHashBytes).Replace("-", String.Empty);
+        string gdataHash = System.BitConverter.ToString(gdataHashBytes).Replace("-", String.Empty);
         byte[] fHashBytes = hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes("751433" + gdataHash + "635D37A" + saltHash + "75F6" + hashedData + "5F635D37AB"));
-        string fHash = System.BitConverter.ToString(fHashBytes).Replace("-", String.Empty);
-        return fHash;
+        return System.BitConverter.ToString(fHashBytes).Replace("-", String.Empty);
     }
 
     public void GameOver()
