@@ -213,7 +213,7 @@ public class Game
     }
 
     /// <summary>
-    /// The scene, as ../shared/JOBS.md lays it out.
+    /// The scene, as the Unity scene and its prefabs would hold it.
     /// </summary>
     public static void Build()
     {

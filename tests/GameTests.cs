@@ -8,8 +8,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The scene that example/ builds, played by the same host calls, one test a job of
-/// ../shared/JOBS.md, then the rules that the jobs rest on. Each starts from empty saved data.
+/// The scene that example/ builds, played by the same host calls: one test for each part of
+/// play, then the rules that they rest on. Each starts from empty saved data.
 /// </summary>
 public class GameTests
 {
